@@ -1,9 +1,8 @@
 using CommonModule;
-using CommonModule.EventAg;
+using static CommonModule.EventAg;
 using Microsoft.Win32;
 using Prism.Events;
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;

@@ -10,7 +10,6 @@ using EventsModule;
 using Prism.Modularity;
 using Prism.Ioc;
 using Prism.Regions;
-using CommonModule.BL;
 using System.ComponentModel;
 using static CommonModule.EventAg;
 using System.Windows.Threading;
