@@ -24,10 +24,10 @@ namespace XYModule
         /// Each entry is one raw sample. The concurrent queue lets another thread enqueue while
         /// Dt_Tick dequeues on the dispatcher thread.
         /// </summary>
-        public ConcurrentQueue<List<byte>> XYValues;
+        public ConcurrentQueue<List<byte>> XYValues = new ConcurrentQueue<List<byte>>();
 
-        public Axis yaxis;
-        public Axis xaxis;
+        public Axis yaxis = new LinearAxis();
+        public Axis xaxis = new LinearAxis { Position = AxisPosition.Bottom };
 
         public int XMin;
         public int XMax;
@@ -214,10 +214,10 @@ namespace XYModule
 
             XStreamingIndex= XYNode.Attributes["XIndex"].Value;
 
-            // A range "a-b" gives b minus a, so "4-5" gives 1. A single index also gives 1.
+            // A range "a-b" counts both ends, so "4-5" gives 2. A single index gives 1.
             if(XStreamingIndex.Contains("-"))
             {
-                XAmountOfBytes = int.Parse(XStreamingIndex.Split('-')[1]) - int.Parse(XStreamingIndex.Split('-')[0]);
+                XAmountOfBytes = int.Parse(XStreamingIndex.Split('-')[1]) - int.Parse(XStreamingIndex.Split('-')[0]) + 1;
             }
             else
             {
@@ -228,7 +228,7 @@ namespace XYModule
 
             if (YStreamingIndex.Contains("-"))
             {
-                YAmountOfBytes = int.Parse(YStreamingIndex.Split('-')[1]) - int.Parse(YStreamingIndex.Split('-')[0]);
+                YAmountOfBytes = int.Parse(YStreamingIndex.Split('-')[1]) - int.Parse(YStreamingIndex.Split('-')[0]) + 1;
             }
             else
             {
@@ -367,7 +367,7 @@ namespace XYModule
             }
         }
 
-        public DispatcherTimer dt;
+        public DispatcherTimer dt = new DispatcherTimer();
         bool LineBreak;
         int X;
         int Y;
