@@ -386,12 +386,13 @@ namespace EventsModule
                             Color = Brushes.LightGray,
                             Name =  singleEventNode.Attributes["Name"].Value
                         };
+                        singleEventModels.Add(sem);
                         if (singleEventNode.Attributes["BitIndex"].Value.Contains(":"))   
                         //new method for multibyte events - it already contains the required byte and bit indices in one string
                         {
-                            // The key becomes "byte-byte:bits", so BitIndex "3:0-2" is stored as
-                            // "3-3:0-2".
-                            eventDict.SetEventDict(singleEventNode.Attributes["BitIndex"].Value.Split(':')[0] + "-" + singleEventNode.Attributes["BitIndex"].Value, sem);
+                            // The key becomes "byte-bits", so BitIndex "3:0-2" is stored as
+                            // "3-0-2", the form Events_Tick looks up.
+                            eventDict.SetEventDict(singleEventNode.Attributes["BitIndex"].Value.Split(':')[0] + "-" + singleEventNode.Attributes["BitIndex"].Value.Split(':')[1], sem);
                             sem.ByteIndex = int.Parse(singleEventNode.Attributes["BitIndex"].Value.Split(':')[0]);
                             sem.BitIndex = singleEventNode.Attributes["BitIndex"].Value.Split(':')[1];
                         }

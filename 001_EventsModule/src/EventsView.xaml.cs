@@ -406,7 +406,7 @@ namespace EventsModule
                                 // eventDict alike.
                                 for(int i=0;i<amount;i++)
                                 {
-                                    SingleEventModel eventModel = new SingleEventModel { Color = Brushes.LightGray, Header = eventbit_node.Attributes["Name"].Value, Name= eventbit_node.Attributes["Flags"].Value.Split(',')[i], DisplayStyle = "text" };
+                                    SingleEventModel eventModel = new SingleEventModel { Color = Brushes.LightGray, Header = eventbit_node.Attributes["Name"].Value, Name= eventbit_node.Attributes["Flags"].Value.Split(',')[i], BitIndex = eventbit_node.Attributes["BitIndex"].Value, DisplayStyle = "text" };
                                     if (eventbit_node.Attributes["IsAutoClear"]?.Value == "false")
                                     {
                                         eventModel.IsAutoClear = false;
@@ -479,7 +479,7 @@ namespace EventsModule
 
                             else if ((eventbit_node.Attributes["DisplayStyle"]?.Value.ToLower() ?? "block") == "text")
                             {
-                                SingleEventModel model = new SingleEventModel { Color=Brushes.LightGray, Name = eventbit_node.Attributes["Name"].Value, DisplayStyle = "text" };
+                                SingleEventModel model = new SingleEventModel { Color=Brushes.LightGray, Name = eventbit_node.Attributes["Name"].Value, DisplayStyle = "text", ByteIndex = Int32.Parse(byteindex), BitIndex = bitindex };
                                 TextBlock node_name = new TextBlock { Margin = new Thickness(2, 0, 0, 0), Text = eventbit_node.Attributes["Name"].Value + " :", VerticalAlignment = VerticalAlignment.Center, TextWrapping = TextWrapping.Wrap, FontWeight = FontWeights.Bold };
                                 TextBlock node_value = new TextBlock { Margin = new Thickness(2, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center, TextWrapping = TextWrapping.Wrap };
 
