@@ -35,6 +35,8 @@ namespace EventsModule
 
             eventByte.Attributes.Append(indexAtr);
             eventByte.Attributes.Append(nameAtr);
+            // EventsView reads Draw on every byte, so a new byte is drawn.
+            eventByte.SetAttribute("Draw", "true");
             EventsNode.AppendChild(eventByte);
             // Every edit in this view writes through to the same file, so the file on disk always
             // matches the in-memory document after a save.
