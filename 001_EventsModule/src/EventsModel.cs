@@ -418,13 +418,16 @@ namespace EventsModule
             dt_Events.Stop();
             foreach (SingleEventModel sem in singleEventModels)
             {
-                if (sem.BitIndex.Contains("-"))
+                // A multi-bit "byte:bits" form keeps its byte in ByteIndex, so only the bits are
+                // read here, as Events_Tick does.
+                string BitPoint = sem.BitIndex.Split(':').Last();
+                if (BitPoint.Contains("-"))
                 {
                     // Greys every value key of a range, for example all 8 keys of "2-4".
-                    int numbits = int.Parse(sem.BitIndex.Split('-')[1]) - int.Parse(sem.BitIndex.Split('-')[0]) + 1;
+                    int numbits = int.Parse(BitPoint.Split('-')[1]) - int.Parse(BitPoint.Split('-')[0]) + 1;
                     for (int m = 0; m < Math.Pow(2, numbits); m++)
                     {
-                        eventDict.GetEventDict(sem.ByteIndex.ToString() + "-" + sem.BitIndex + "-" + m.ToString()).Color = Brushes.LightGray;
+                        eventDict.GetEventDict(sem.ByteIndex.ToString() + "-" + BitPoint + "-" + m.ToString()).Color = Brushes.LightGray;
                     }
                 }
                 else
