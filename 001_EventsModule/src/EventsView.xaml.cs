@@ -391,7 +391,10 @@ namespace EventsModule
                                     node_text_name.SetValue(Grid.RowProperty, eventsubgrid.RowDefinitions.Count - 1);
                                     node_text_whole_value.SetValue(Grid.RowProperty, eventsubgrid.RowDefinitions.Count - 1);
                                     node_text_whole_value.SetValue(Grid.ColumnProperty, 1);
-                                    block_counter += 1;
+                                    // The next block opens the row below the text row, at column 0.
+                                    eventsubgrid_rows = eventsubgrid.RowDefinitions.Count;
+                                    eventsubgrid_columns = 0;
+                                    block_counter = 0;
                                     text_insubgrid = true;
                                 }
 
@@ -473,8 +476,20 @@ namespace EventsModule
                                 // Only single-bit blocks mark a section as non-empty. A section
                                 // holding nothing else is removed after the loop.
                                 nothing_exists = false;
-                                    
-                                
+
+                                // The parity of block_counter picks the next cell. Odd means the row
+                                // is full, so it goes to column 0 of the next row, and even means
+                                // column 1 of the same row.
+                                if (block_counter % 2 > 0)
+                                {
+                                    eventsubgrid_rows++;
+                                    eventsubgrid_columns--;
+                                }
+                                else
+                                {
+                                    eventsubgrid_columns++;
+                                }
+                                block_counter++;
                             }
 
                             else if ((eventbit_node.Attributes["DisplayStyle"]?.Value.ToLower() ?? "block") == "text")
@@ -509,7 +524,10 @@ namespace EventsModule
                                     node_name.SetValue(Grid.RowProperty, eventsubgrid.RowDefinitions.Count - 1);
                                     node_value.SetValue(Grid.RowProperty, eventsubgrid.RowDefinitions.Count - 1);
                                     node_value.SetValue(Grid.ColumnProperty, 1);
-                                    block_counter += 1;
+                                    // The next block opens the row below the text row, at column 0.
+                                    eventsubgrid_rows = eventsubgrid.RowDefinitions.Count;
+                                    eventsubgrid_columns = 0;
+                                    block_counter = 0;
                                     text_insubgrid = true;
                                 }
 
@@ -521,20 +539,6 @@ namespace EventsModule
                                 (DataContext as EventsModel).eventDict.SetEventDict(byteindex + "-" + bitindex, model);
                                 (DataContext as EventsModel).singleEventModels.Add(model);
                             }
-
-                            // The parity of block_counter picks the next cell. Odd means the row
-                            // is full, so it goes to column 0 of the next row, and even means
-                            // column 1 of the same row.
-                            if (block_counter % 2 > 0)
-                            {
-                                eventsubgrid_rows++;
-                                eventsubgrid_columns--;
-                            }
-                            else
-                            {
-                                eventsubgrid_columns++;
-                            }
-                            block_counter++;
                         }
                     }
 
