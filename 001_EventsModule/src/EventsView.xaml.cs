@@ -332,8 +332,9 @@ namespace EventsModule
                                 }
 
                                 // A multi-bit block is placed in EventsGrid, so this counts as
-                                // content and TextRow is kept.
+                                // content: TextRow is kept and the section is not removed.
                                 deletemaingrid = false;
+                                nothing_exists = false;
                             }
                             
                             else if ((eventbit_node.Attributes["DisplayStyle"]?.Value.ToLower() ?? "block") == "text")
@@ -396,6 +397,7 @@ namespace EventsModule
                                     eventsubgrid_columns = 0;
                                     block_counter = 0;
                                     text_insubgrid = true;
+                                    nothing_exists = false;
                                 }
 
                                 // The shown text follows model.Value. The whole field is looked up
@@ -473,8 +475,9 @@ namespace EventsModule
 
                                 blocks_exist++;
 
-                                // Only single-bit blocks mark a section as non-empty. A section
-                                // holding nothing else is removed after the loop.
+                                // Blocks, multi-bit blocks and text rows in the section mark it
+                                // as non-empty. A section holding none of them is removed after
+                                // the loop.
                                 nothing_exists = false;
 
                                 // The parity of block_counter picks the next cell. Odd means the row
@@ -529,6 +532,7 @@ namespace EventsModule
                                     eventsubgrid_columns = 0;
                                     block_counter = 0;
                                     text_insubgrid = true;
+                                    nothing_exists = false;
                                 }
 
                                 Binding binding = new Binding("Value");
