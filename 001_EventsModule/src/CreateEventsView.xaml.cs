@@ -97,9 +97,10 @@ namespace EventsModule
             else
             {
                 // A null selection happens after Items.Clear(), for example on a refresh or a
-                // delete, so both forms are emptied.
+                // delete, so both forms and the event list are emptied.
                 ClearByteSetupForm();
                 ClearEventInfo();
+                EventList.Items.Clear();
             }
         }
 
@@ -151,8 +152,9 @@ namespace EventsModule
         //Events
         private void AddEventButton_Click(object sender, RoutedEventArgs e)
         {
-            // Throws if no byte is selected; the new event is always added under the selected
-            // byte.
+            // The new event is always added under the selected byte, so nothing is added without
+            // one.
+            if (ByteList.SelectedValue == null) return;
             string selectedByte = ByteList.SelectedValue.ToString().Split(':')[1].Trim();
 
             XmlNode EventsByteNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + selectedByte);
@@ -182,6 +184,7 @@ namespace EventsModule
         /// </summary>
         private void SaveEventButton_Click(object sender, RoutedEventArgs e)
         {
+            if (ByteList.SelectedValue == null || EventList.SelectedValue == null) return;
             string selectedByte = ByteList.SelectedValue.ToString().Split(':')[1].Trim();
             string selectedEvent = EventList.SelectedValue.ToString().Split(':')[1].Trim();
             if (EventIDText.Text == selectedEvent)
@@ -222,8 +225,8 @@ namespace EventsModule
         {
             if (EventList.SelectedValue != null)
             {
-                // The byte selection is read even when only an event is selected, so this throws
-                // if the byte list has no selection.
+                // The event list is emptied whenever the byte list loses its selection, so a byte
+                // is selected here.
                 string eventByte = ByteList.SelectedValue.ToString().Split(':')[1].Trim();
                 string selectedEvent = EventList.SelectedValue.ToString().Split(':')[1].Trim();
                 XmlNode EventByteNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + selectedEvent);
@@ -261,6 +264,7 @@ namespace EventsModule
         /// </summary>
         private void SaveEventByteButton_Click(object sender, RoutedEventArgs e)
         {
+            if (ByteList.SelectedValue == null) return;
             string selectedByte = ByteList.SelectedValue.ToString().Split(':')[1].Trim();
             if (ByteIDText.Text == selectedByte)
             {
@@ -304,7 +308,7 @@ namespace EventsModule
         private void DeleteByteButton_Click(object sender, RoutedEventArgs e)
         {
             XmlNode EventsNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events");
-            // Throws if no byte is selected.
+            if (ByteList.SelectedValue == null) return;
             string selectedByte = ByteList.SelectedValue.ToString().Split(':')[1].Trim();
             XmlNode ByteNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + selectedByte);
 
@@ -317,6 +321,7 @@ namespace EventsModule
 
         private void DeleteEventButton_Click(object sender, RoutedEventArgs e)
         {
+            if (ByteList.SelectedValue == null || EventList.SelectedValue == null) return;
             string selectedByte = ByteList.SelectedValue.ToString().Split(':')[1].Trim();
             string selectedEventByte = EventList.SelectedValue.ToString().Split(':')[1].Trim();
 
