@@ -1,6 +1,7 @@
 using CommonModule;
 using CommonModule.DevicePanel;
 using Prism.Regions;
+using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -25,8 +26,7 @@ namespace EventsModule
         private void AddEventByteButton_Click(object sender, RoutedEventArgs e)
         {
             XmlNode EventsNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events");
-            // The ID becomes the XML element name, so it must be a valid XML name; CreateElement
-            // throws on an empty ID or on one that starts with a digit.
+            if (!IsNewID(EventsNode, ByteIDText.Text)) return;
             XmlElement eventByte = ICModel.CurrentIC.ICDocument.CreateElement(ByteIDText.Text);
             XmlAttribute indexAtr = ICModel.CurrentIC.ICDocument.CreateAttribute("Index");
             XmlAttribute nameAtr = ICModel.CurrentIC.ICDocument.CreateAttribute("Name");
@@ -43,6 +43,30 @@ namespace EventsModule
             ICModel.CurrentIC.ICDocument.Save("lib/" + ICModel.CurrentIC.DeviceName + "_GUI.xml");
 
             UpdateByteListBox();
+        }
+
+        /// <summary>
+        /// The ID becomes the XML element name and a step of the XPath lookups, so it must be a
+        /// name without ':' (not empty, not starting with a digit) that its parent does not use
+        /// yet; any other ID is refused with a message.
+        /// </summary>
+        private bool IsNewID(XmlNode parentNode, string id)
+        {
+            try
+            {
+                XmlConvert.VerifyNCName(id);
+            }
+            catch (Exception ex)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return false;
+            }
+            if (parentNode[id] != null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("ID " + id + " is already used", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return false;
+            }
+            return true;
         }
 
         private void ByteList_Loaded(object sender, RoutedEventArgs e)
@@ -158,6 +182,7 @@ namespace EventsModule
             string selectedByte = ByteList.SelectedValue.ToString().Split(':')[1].Trim();
 
             XmlNode EventsByteNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + selectedByte);
+            if (!IsNewID(EventsByteNode, EventIDText.Text)) return;
             XmlElement newEvent = ICModel.CurrentIC.ICDocument.CreateElement(EventIDText.Text);
             XmlAttribute bitIndexAtr = ICModel.CurrentIC.ICDocument.CreateAttribute("BitIndex");
             XmlAttribute nameAtr = ICModel.CurrentIC.ICDocument.CreateAttribute("Name");
