@@ -77,6 +77,8 @@ namespace EventsModule
         /// </summary>
         private void SettingsTab_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded can come more than once, so the list is built anew each time.
+            SettingsPanel.Children.Clear();
             foreach (XmlNode eventByte in (DataContext as EventsModel).EventsNode.ChildNodes)
             {
                 foreach (XmlNode childNode in eventByte.ChildNodes)
