@@ -86,25 +86,33 @@ namespace EventsModule
                     CheckBox checkbox = new CheckBox();
                     checkbox.Content = childNode.Attributes["Name"].Value;
                     SettingsPanel.Children.Add(checkbox);
+                    // A "byte:bits" form such as "5:2-4" names its own byte, as in EventsView.
+                    string byteIndex = eventByte.Attributes["Index"].Value;
+                    string bitIndex = childNode.Attributes["BitIndex"].Value;
+                    if (bitIndex.Contains(':'))
+                    {
+                        byteIndex = bitIndex.Split(':')[0];
+                        bitIndex = bitIndex.Split(':')[1];
+                    }
                     //multiple bits
-                    if (childNode.Attributes["BitIndex"].Value.Contains('-'))
+                    if (bitIndex.Contains('-'))
                     {
                         // For a range such as "2-4", the width is 4 - 2 + 1 = 3 bits, so 2^3 = 8
                         // values are visited.
-                        int bitLength = int.Parse(childNode.Attributes["BitIndex"].Value.Split('-')[1]) - int.Parse(childNode.Attributes["BitIndex"].Value.Split('-')[0]) + 1;
+                        int bitLength = int.Parse(bitIndex.Split('-')[1]) - int.Parse(bitIndex.Split('-')[0]) + 1;
 
                         for(int i =0; i < Math.Pow(2, bitLength); i++)
                         {
-                            (DataContext as EventsModel).eventDict.GetEventDict(eventByte.Attributes["Index"].Value + "-" + childNode.Attributes["BitIndex"].Value + "-" + i.ToString());
+                            (DataContext as EventsModel).eventDict.GetEventDict(byteIndex + "-" + bitIndex + "-" + i.ToString());
 
                             // The checkbox binds to value 0 only. Each pass rebinds to that same
                             // key, so the last binding is the one that stays.
-                            BindData((DataContext as EventsModel).eventDict.GetEventDict(eventByte.Attributes["Index"].Value + "-" + childNode.Attributes["BitIndex"].Value + "-" + "0".ToString()), checkbox, "DoLog", CheckBox.IsCheckedProperty);
+                            BindData((DataContext as EventsModel).eventDict.GetEventDict(byteIndex + "-" + bitIndex + "-" + "0".ToString()), checkbox, "DoLog", CheckBox.IsCheckedProperty);
                         }
                     }
                     //Single Bit events
                     else
-                        BindData((DataContext as EventsModel).eventDict.GetEventDict(eventByte.Attributes["Index"].Value + "-" + childNode.Attributes["BitIndex"].Value), checkbox, "DoLog", CheckBox.IsCheckedProperty);
+                        BindData((DataContext as EventsModel).eventDict.GetEventDict(byteIndex + "-" + bitIndex), checkbox, "DoLog", CheckBox.IsCheckedProperty);
                 }
             }
         }
