@@ -56,8 +56,9 @@ namespace EventsModule
             if (result == true)
             {
                 filename = saveFileDialog.FileName;
-                // Appends to the chosen file, so picking an existing file adds to its contents
-                // instead of replacing them. The file is opened again for each line.
+                // The dialog asks before an existing file is replaced, so the file is emptied
+                // first; then each line is appended, the file being opened again for each line.
+                File.WriteAllText(filename, string.Empty);
                 foreach (EventsModel.EventLogEntry evens in (DataContext as EventsModel).EventLogEntries)
                 {
                     File.AppendAllText(filename, evens.EventLogEntryText);
