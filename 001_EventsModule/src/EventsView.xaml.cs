@@ -64,6 +64,7 @@ namespace EventsModule
 
         private void EventLogButton_Click(object sender, RoutedEventArgs e)
         {
+            (DataContext as EventsModel).EventLogWindow.Closing -= EventLogWindow_Closing;
             (DataContext as EventsModel).EventLogWindow.Closing += EventLogWindow_Closing;
             (DataContext as EventsModel).EventLogWindow.Show();
             (DataContext as EventsModel).EventLogWindow.BringIntoView();
@@ -624,6 +625,7 @@ namespace EventsModule
 
         private void EditEventsButton_Click(object sender, RoutedEventArgs e)
         {
+            EditEventsWindow.Closing -= Window_Closing;
             EditEventsWindow.Closing += Window_Closing;
             EditEventsWindow.ShowDialog();
 
