@@ -85,13 +85,14 @@ namespace EventsModule
         public void CreateEventsView()
         {
 
-            // Everything built last time is dropped here. Only TextRow's height is rewritten
-            // further down, and row_height restarts at 0.
+            // Everything built last time is dropped here, the event models that the tick reads
+            // too. Only TextRow's height is rewritten further down, and row_height restarts at 0.
             EventsGrid.Children.Clear();
             EventsGrid.RowDefinitions.Clear();
             EventsGrid.ColumnDefinitions.Clear();
             TextGrid.Children.Clear();
             TextGrid.RowDefinitions.Clear();
+            (DataContext as EventsModel).singleEventModels.Clear();
 
             row_height = 0;
             row_text_counter = 0;
