@@ -257,9 +257,9 @@ namespace XYModule
             {
                 xaxis.Maximum = 255;
             }
-            else if(XAmountOfBytes == 2) 
+            else
             {
-                xaxis.Maximum = 65535;
+                xaxis.Maximum = Math.Pow(256, XAmountOfBytes) - 1;
             }
 
             if (int.TryParse(XYNode.Attributes["YMin"]?.Value ?? "0",out YMin))
@@ -282,9 +282,9 @@ namespace XYModule
             {
                 yaxis.Maximum = 255;
             }
-            else if( YAmountOfBytes == 2)
+            else
             {
-                yaxis.Maximum = 65535;
+                yaxis.Maximum = Math.Pow(256, YAmountOfBytes) - 1;
             }
 
             // ColorRGB is "r,g,b". With no attribute the colour is green (0,255,0). Parsed values
@@ -471,8 +471,9 @@ namespace XYModule
         }
 
         /// <summary>
-        /// Maps a raw 1- or 2-byte value onto 0..axis maximum. Returns [x, y] in that order,
-        /// because Dt_Tick reads index 0 as X and index 1 as Y.
+        /// Maps a raw value onto 0..axis maximum from the full range of its bytes (255 for one
+        /// byte, 65535 for two, and so on). Returns [x, y] in that order, because Dt_Tick reads
+        /// index 0 as X and index 1 as Y.
         /// </summary>
         public List<int> ScaleXY(int x, int xamountofbytes, int y, int yamountofbytes)
         {
@@ -486,9 +487,9 @@ namespace XYModule
                 newXValue = Math.Round( (decimal)x / 255 * (decimal)xaxis.Maximum);
                 results.Add((int)newXValue);
             }
-            else if ( xamountofbytes == 2)
+            else
             {
-                newXValue = Math.Round( (decimal)x / 65535 * (decimal)xaxis.Maximum);
+                newXValue = Math.Round( (decimal)x / ((decimal)Math.Pow(256, xamountofbytes) - 1) * (decimal)xaxis.Maximum);
                 results.Add((int)newXValue);
             }
             
@@ -497,9 +498,9 @@ namespace XYModule
                 newYValue = Math.Round((decimal)y / 255 * (decimal)yaxis.Maximum);
                 results.Add((int)newYValue);
             }
-            else if(yamountofbytes == 2)
+            else
             {
-                newYValue = Math.Round((decimal)y / 65535 * (decimal)yaxis.Maximum);
+                newYValue = Math.Round((decimal)y / ((decimal)Math.Pow(256, yamountofbytes) - 1) * (decimal)yaxis.Maximum);
                 results.Add((int)newYValue);
             }
 
