@@ -35,8 +35,8 @@ namespace XYModule
         public int YMax;
 
         /// <summary>
-        /// These keep the limits read from the XML so ResetXYAxes can restore them after the user
-        /// pans or zooms.
+        /// These keep the limits read from the XML, or the full range of the bytes where XMax or
+        /// YMax is not a number, so ResetXYAxes can restore them after the user pans or zooms.
         /// </summary>
         public double CurrentXMin;
         public double CurrentXMax;
@@ -256,10 +256,12 @@ namespace XYModule
             else if (XAmountOfBytes == 1)
             {
                 xaxis.Maximum = 255;
+                CurrentXMax = xaxis.Maximum;
             }
             else
             {
                 xaxis.Maximum = Math.Pow(256, XAmountOfBytes) - 1;
+                CurrentXMax = xaxis.Maximum;
             }
 
             if (int.TryParse(XYNode.Attributes["YMin"]?.Value ?? "0",out YMin))
@@ -281,10 +283,12 @@ namespace XYModule
             else if (YAmountOfBytes == 1) 
             {
                 yaxis.Maximum = 255;
+                CurrentYMax = yaxis.Maximum;
             }
             else
             {
                 yaxis.Maximum = Math.Pow(256, YAmountOfBytes) - 1;
+                CurrentYMax = yaxis.Maximum;
             }
 
             // ColorRGB is "r,g,b". With no attribute the colour is green (0,255,0). Parsed values
