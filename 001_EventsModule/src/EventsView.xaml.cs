@@ -288,8 +288,6 @@ namespace EventsModule
 
                                     (DataContext as EventsModel).eventDict.SetEventDict(byteindex + "-" + bitindex + "-" + i, eventModel);
 
-                                    (DataContext as EventsModel).singleEventModels.Add(eventModel);
-
                                     eventModel.ByteIndex = Int32.Parse(byteindex);
 
                                     TextBlock node_bit_name = new TextBlock
