@@ -110,9 +110,8 @@ namespace EventsModule
                 // Splitting on ':' relies on the ListBoxItem ToString format shown above; a name
                 // that contains ':' would be cut short.
                 string eventByte = ByteList.SelectedValue.ToString().Split(':')[1].Trim();
-                XmlNode EventByteNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + eventByte);
 
-                // The form is filled before the event list is rebuilt; both look the byte up again
+                // The form is filled before the event list is rebuilt; both look the byte up
                 // by element name.
                 UpdateByteSetupForm(eventByte);
 
@@ -254,7 +253,6 @@ namespace EventsModule
                 // is selected here.
                 string eventByte = ByteList.SelectedValue.ToString().Split(':')[1].Trim();
                 string selectedEvent = EventList.SelectedValue.ToString().Split(':')[1].Trim();
-                XmlNode EventByteNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + selectedEvent);
 
                 UpdateEventsInfo(eventByte, selectedEvent);
             }
