@@ -108,7 +108,7 @@ namespace EventsModule
 
                             // The checkbox binds to value 0 only. Each pass rebinds to that same
                             // key, so the last binding is the one that stays.
-                            BindData((DataContext as EventsModel).eventDict.GetEventDict(byteIndex + "-" + bitIndex + "-" + "0".ToString()), checkbox, "DoLog", CheckBox.IsCheckedProperty);
+                            BindData((DataContext as EventsModel).eventDict.GetEventDict(byteIndex + "-" + bitIndex + "-" + "0"), checkbox, "DoLog", CheckBox.IsCheckedProperty);
                         }
                     }
                     //Single Bit events

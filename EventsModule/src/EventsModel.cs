@@ -198,7 +198,7 @@ namespace EventsModule
                                 int i = CommonFunctions.BitsToInt(bits, BitPoint);
                                 // Logging for a range is controlled by the DoLog of its value-0
                                 // entry, so every value of the range logs or none does.
-                                if (eventDict.GetEventDict(BasePoint + "-" + BitPoint + "-" + i.ToString()).IsSet == false && eventDict.GetEventDict(BasePoint + "-" + BitPoint + "-" + 0.ToString()).DoLog == true)
+                                if (eventDict.GetEventDict(BasePoint + "-" + BitPoint + "-" + i.ToString()).IsSet == false && eventDict.GetEventDict(BasePoint + "-" + BitPoint + "-" + "0").DoLog == true)
                                 {
                                     string msg = eventDict.GetEventDict(BasePoint + "-" + BitPoint + "-" + i.ToString()).Header + " switched to " + eventDict.GetEventDict(BasePoint + "-" + BitPoint + "-" + i.ToString()).Name;
                                     PublishEventLogEntry(msg, Brushes.Black);
@@ -287,7 +287,7 @@ namespace EventsModule
                                         // Brushes.LightGreen is compared by reference, so only the
                                         // shared brush instance assigned in UpdateFlag counts as
                                         // lit.
-                                        if ((eventDict.GetEventDict(lpevent).Color) as Brush == Brushes.LightGreen) anylpevent = true;
+                                        if (eventDict.GetEventDict(lpevent).Color == Brushes.LightGreen) anylpevent = true;
                                     }
                                 }
                                 // SetLP and ClearLP fire only on a transition, and the LowPower
