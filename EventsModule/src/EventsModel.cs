@@ -166,8 +166,7 @@ namespace EventsModule
                 // about half the queued packets; the rest wait for later ticks.
                 for (int j = 0; j < EventsCollection.Count; j++)
                 {
-                    List<byte> eventdata = new List<byte>();
-                    if (EventsCollection.TryDequeue(out eventdata))
+                    if (EventsCollection.TryDequeue(out List<byte> eventdata))
                     {
                         foreach (SingleEventModel sem in singleEventModels)
                         {

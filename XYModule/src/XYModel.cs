@@ -392,8 +392,7 @@ namespace XYModule
             {
                 for (int i = 0; i < count; i++)
                 {
-                    List<byte> values = new List<byte>();
-                    if (XYValues.TryDequeue(out values))
+                    if (XYValues.TryDequeue(out List<byte> values))
                     {
                         // Both values are decoded little-endian from the same sample, using the
                         // byte positions from the XML.
@@ -404,9 +403,9 @@ namespace XYModule
                         // round(128 / 255 * 100) = 50.
                         if (DoScale)
                         {
-                            List<int> XYValues = ScaleXY(X, XAmountOfBytes, Y, YAmountOfBytes);
-                            X = XYValues[0];
-                            Y = XYValues[1];
+                            List<int> scaledValues = ScaleXY(X, XAmountOfBytes, Y, YAmountOfBytes);
+                            X = scaledValues[0];
+                            Y = scaledValues[1];
                         }
 
                         XValue = X.ToString();
