@@ -215,15 +215,14 @@ namespace EventsModule
                                 eventnodegrid.ColumnDefinitions.Add(new ColumnDefinition());
                                 eventnodegrid.ColumnDefinitions.Add(new ColumnDefinition());
 
-                                int from = 0;
-                                int hop = 1;
-                                int hop2 = 0;
+                                int eventnodegrid_rows = 1;
+                                int eventnodegrid_columns = 0;
                                 int counter = 0;
 
                                 // This is the field width in bits. For "4-6" it is 6 - 4 + 1 = 3,
                                 // so by default amount is 2^3 = 8 flags. AmountOfFlags overrides
                                 // this when not every value is named.
-                                from = Int32.Parse(bitindex.Split('-')[1]) - Int32.Parse(bitindex.Split('-')[0]) + 1;
+                                int numbits = Int32.Parse(bitindex.Split('-')[1]) - Int32.Parse(bitindex.Split('-')[0]) + 1;
                                 int amount = 0;
 
                                 if (eventbit_node.Attributes["AmountOfFlags"] != null)
@@ -232,7 +231,7 @@ namespace EventsModule
                                 }
                                 else
                                 {
-                                    amount = (int)Math.Pow(2, from);
+                                    amount = (int)Math.Pow(2, numbits);
                                 }
                                     
                                 // Every flag value needs a name taken from the comma-separated
@@ -299,22 +298,22 @@ namespace EventsModule
                                     };
 
                                     // Row starts at 1 because row 0 holds the heading.
-                                    node_bit_rep.SetValue(Grid.RowProperty, hop);
-                                    node_bit_rep.SetValue(Grid.ColumnProperty, hop2);
-                                    node_bit_name.SetValue(Grid.RowProperty, hop);
-                                    node_bit_name.SetValue(Grid.ColumnProperty, hop2);
+                                    node_bit_rep.SetValue(Grid.RowProperty, eventnodegrid_rows);
+                                    node_bit_rep.SetValue(Grid.ColumnProperty, eventnodegrid_columns);
+                                    node_bit_name.SetValue(Grid.RowProperty, eventnodegrid_rows);
+                                    node_bit_name.SetValue(Grid.ColumnProperty, eventnodegrid_columns);
 
                                     eventnodegrid.Children.Add(node_bit_rep);
                                     eventnodegrid.Children.Add(node_bit_name);
 
                                     if (counter % 2 > 0)
                                     {
-                                        hop++;
-                                        hop2--;
+                                        eventnodegrid_rows++;
+                                        eventnodegrid_columns--;
                                     }
                                     else
                                     {
-                                        hop2++;
+                                        eventnodegrid_columns++;
                                     }
                                     counter++;
                                     
@@ -339,8 +338,7 @@ namespace EventsModule
                             
                             else if ((eventbit_node.Attributes["DisplayStyle"]?.Value.ToLower() ?? "block") == "text")
                             {
-                                int from = 0;
-                                from = Int32.Parse(bitindex.Split('-')[1]) - Int32.Parse(bitindex.Split('-')[0]) + 1;
+                                int numbits = Int32.Parse(bitindex.Split('-')[1]) - Int32.Parse(bitindex.Split('-')[0]) + 1;
                                 int amount = 0;
 
                                 if (eventbit_node.Attributes["AmountOfFlags"] != null)
@@ -349,7 +347,7 @@ namespace EventsModule
                                 }
                                 else
                                 {
-                                    amount = (int)Math.Pow(2, from);
+                                    amount = (int)Math.Pow(2, numbits);
                                 }
 
                                 MultipleBitEventModel model = new MultipleBitEventModel();
