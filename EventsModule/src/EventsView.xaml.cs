@@ -642,11 +642,6 @@ namespace EventsModule
             MainGrid.RowDefinitions.Add(new RowDefinition {Height = new GridLength (30, GridUnitType.Pixel) });
             TextBlock textblock = new TextBlock { Text = eventnode.Attributes["Name"].Value + ":", VerticalAlignment = VerticalAlignment.Center };
 
-            if (eventnode.Attributes["BitIndex"].Value.Contains("-"))
-            {
-                TextBlock textblockvalue = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
-            }
-
             MainGrid.Children.Add(textblock);
             textblock.SetValue(Grid.RowProperty, row_text_counter);
 
