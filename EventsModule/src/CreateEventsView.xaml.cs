@@ -134,8 +134,8 @@ namespace EventsModule
         private void UpdateEventList(string selectedByte)
         {
             EventList.Items.Clear();
-            XmlNode EventsNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + selectedByte);
-            foreach (XmlNode node in EventsNode.ChildNodes)
+            XmlNode EventByteNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + selectedByte);
+            foreach (XmlNode node in EventByteNode.ChildNodes)
             {
                 EventList.Items.Add(new ListBoxItem { Content = node.Name });
             }
@@ -346,10 +346,10 @@ namespace EventsModule
         {
             if (ByteList.SelectedValue == null || EventList.SelectedValue == null) return;
             string selectedByte = ByteList.SelectedValue.ToString().Split(':')[1].Trim();
-            string selectedEventByte = EventList.SelectedValue.ToString().Split(':')[1].Trim();
+            string selectedEvent = EventList.SelectedValue.ToString().Split(':')[1].Trim();
 
             XmlNode ByteNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + selectedByte);
-            XmlNode eventNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + selectedByte + "/" + selectedEventByte);
+            XmlNode eventNode = ICModel.CurrentIC.ICDocument.SelectSingleNode("/IC/Modules/Events/" + selectedByte + "/" + selectedEvent);
 
             // Removes only from the in-memory document, just like a byte delete.
             ByteNode.RemoveChild(eventNode);

@@ -59,9 +59,9 @@ namespace EventsModule
                 // The dialog asks before an existing file is replaced, so the file is emptied
                 // first; then each line is appended, the file being opened again for each line.
                 File.WriteAllText(filename, string.Empty);
-                foreach (EventsModel.EventLogEntry evens in (DataContext as EventsModel).EventLogEntries)
+                foreach (EventsModel.EventLogEntry entry in (DataContext as EventsModel).EventLogEntries)
                 {
-                    File.AppendAllText(filename, evens.EventLogEntryText);
+                    File.AppendAllText(filename, entry.EventLogEntryText);
                     File.AppendAllText(filename, System.Environment.NewLine);
                 }
             }
