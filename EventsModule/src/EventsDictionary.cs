@@ -13,11 +13,11 @@ namespace EventsModule
         /// A missing key returns a new light-gray model that is not stored, so changes to it are
         /// lost and later lookups get a different instance.
         /// </summary>
-        public SingleEventModel GetEventDict(string word)
+        public SingleEventModel GetEventDict(string key)
         {
-            SingleEventModel dev;
-            if (eventDict.TryGetValue(word, out dev))
-                return dev;
+            SingleEventModel model;
+            if (eventDict.TryGetValue(key, out model))
+                return model;
             else
             {
                 return new SingleEventModel { Color = Brushes.LightGray };
@@ -28,12 +28,12 @@ namespace EventsModule
         /// <summary>
         /// Adds the model or replaces the existing one for that key; a duplicate key never throws.
         /// </summary>
-        public void SetEventDict(string key, SingleEventModel dev)
+        public void SetEventDict(string key, SingleEventModel model)
         {
             if (eventDict.ContainsKey(key))
-                eventDict[key] = dev;
+                eventDict[key] = model;
             else
-                eventDict.Add(key, dev);
+                eventDict.Add(key, model);
         }
     }
 }

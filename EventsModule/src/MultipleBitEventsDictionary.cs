@@ -11,11 +11,11 @@ namespace EventsModule
         /// A missing key returns a new default model that is not stored, so changes to it do not
         /// persist.
         /// </summary>
-        public MultipleBitEventModel GetEventDict(string word)
+        public MultipleBitEventModel GetEventDict(string key)
         {
-            MultipleBitEventModel dev;
-            if (multipleBitEventDict.TryGetValue(word, out dev))
-                return dev;
+            MultipleBitEventModel model;
+            if (multipleBitEventDict.TryGetValue(key, out model))
+                return model;
             else
             {
                 return new MultipleBitEventModel();
@@ -25,12 +25,12 @@ namespace EventsModule
         /// <summary>
         /// Adds the model or replaces the existing one for that key; a duplicate key never throws.
         /// </summary>
-        public void SetEventDict(string key, MultipleBitEventModel dev)
+        public void SetEventDict(string key, MultipleBitEventModel model)
         {
             if (multipleBitEventDict.ContainsKey(key))
-                multipleBitEventDict[key] = dev;
+                multipleBitEventDict[key] = model;
             else
-                multipleBitEventDict.Add(key, dev);
+                multipleBitEventDict.Add(key, model);
         }
     }
 }
